@@ -147,3 +147,18 @@ public static class Enums
 
         public static Color? GetColor(this PlayerGraphics pg, PlayerColor color) => color.GetColor(pg);
     }
+
+    public class RockData
+    {
+        /// <summary>
+        /// Set when the rock is spat; Rock_HitSomething clears it on the next hit.
+        /// </summary>
+        public bool isSpit;
+    }
+
+    public static class RockExtension
+    {
+        private static readonly ConditionalWeakTable<Rock, RockData> cwt = new();
+
+        public static RockData Frosted(this Rock rock) => cwt.GetValue(rock, (_) => new RockData());
+    }
