@@ -79,8 +79,9 @@ public class FNode
     public bool isVisible = true;
     public FContainer container;
     public void RemoveFromContainer() => container?.RemoveChild(this);
-    public void MoveBehindOtherNode(FNode other) { if (other.container != null) other.container.AddChildAtIndex(this, () => other.container.GetChildIndex(other)); }
-    public void MoveInFrontOfOtherNode(FNode other) { if (other.container != null) other.container.AddChildAtIndex(this, () => other.container.GetChildIndex(other) + 1); }
+    /// <summary>Only within the node's own container, as Futile moves nodes.</summary>
+    public void MoveBehindOtherNode(FNode other) { if (container is FContainer c && other.container == c) c.AddChildAtIndex(this, () => c.GetChildIndex(other)); }
+    public void MoveInFrontOfOtherNode(FNode other) { if (container is FContainer c && other.container == c) c.AddChildAtIndex(this, () => c.GetChildIndex(other) + 1); }
 }
 
 public class FContainer : FNode

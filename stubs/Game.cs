@@ -157,6 +157,7 @@ public class RainWorldGame
         this.manager = manager;
         var character = rainWorld.progression.PlayingAsSlugcat;
         session = new StoryGameSession(character, this);
+        PlayerGraphics.PopulateJollyColorArray(character);
         world = new World(this);
         var start = world.GetAbstractRoom(SlugBase.SlugBaseCharacter.TryGet(character, out var c) && c.StartRoom != null ? c.StartRoom : "SU_C04");
         cameras = new[] { new RoomCamera(this, 0) };

@@ -84,7 +84,7 @@ public class PlayerGraphics : GraphicsModule
     public static void LoadJollyColorsFromOptions(int playerNumber) => On.PlayerGraphics._LoadJollyColorsFromOptions.Chain(n =>
     {
         var opts = Custom.rainWorld.options.jollyPlayerOptionsArray[n];
-        int slots = SlugBase.SlugBaseCharacter.TryGet(opts.playerClass, out var c) ? c.CustomColors.Count : 3;
+        int slots = SlugBase.SlugBaseCharacter.TryGet(opts.playerClass ?? Custom.rainWorld.progression.PlayingAsSlugcat, out var c) ? c.CustomColors.Count : 3;
         jollyColors[n] = Enumerable.Range(0, slots).Select(i => (Color?)opts.customColors.ElementAtOrDefault(i)).ToArray();
     })(playerNumber);
 

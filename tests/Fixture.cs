@@ -21,9 +21,10 @@ public class GameCollection : ICollectionFixture<Loaded> { }
 public static class Play
 {
     /// <summary>A new story game for the character, its start room loaded.</summary>
-    public static RainWorldGame Story(SlugcatStats.Name who, int players = 1)
+    public static RainWorldGame Story(SlugcatStats.Name who, int players = 1, Action<RainWorld> setup = null)
     {
         var rainWorld = new RainWorld();
+        setup?.Invoke(rainWorld);
         rainWorld.progression.PlayingAsSlugcat = who;
         rainWorld.options.JollyPlayerCount = players;
         return new RainWorldGame(rainWorld.processManager);
@@ -31,6 +32,9 @@ public static class Play
 
     /// <summary>The first player, after the update that brings it into play.</summary>
     public static Player Player(RainWorldGame game) { game.Update(); return (Player)game.Players[0].realizedCreature; }
+
+    /// <summary>The sprites the first camera draws the player with.</summary>
+    public static FSprite[] Sprites(Player player) => player.room.game.cameras[0].spriteLeasers.Single(l => l.drawableObject == player.graphicsModule).sprites;
 
     public static Room Load(RainWorldGame game, string name)
     {

@@ -30,8 +30,8 @@ public static class Hooks {
     private static void Player_ctor(On.Player.orig_ctor orig, Player self, AbstractCreature abstractCreature, World world) {
         orig(self, abstractCreature, world);
 
-        // Players created without a room skip the save lookup.
-        if (self.SlugCatClass != Enums.Bestowed || self.room == null) {
+        // Players created without a room, or outside a story game (an arena), skip the save lookup.
+        if (self.SlugCatClass != Enums.Bestowed || self.room == null || !self.room.game.IsStorySession) {
             return;
         }
 
