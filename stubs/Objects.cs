@@ -72,7 +72,7 @@ public class AbstractPhysicalObject : AbstractWorldEntity
     public class AbstractObjectType : ExtEnum<AbstractObjectType>
     {
         public AbstractObjectType(string value, bool register = false) : base(value, register) { }
-        public static readonly AbstractObjectType Creature = new("Creature", true), Rock = new("Rock", true), DataPearl = new("DataPearl", true), PebblesPearl = new("PebblesPearl", true);
+        public static readonly AbstractObjectType Creature = new("Creature", true), Oracle = new("Oracle", true), Rock = new("Rock", true), DataPearl = new("DataPearl", true), PebblesPearl = new("PebblesPearl", true);
     }
     public AbstractObjectType type;
     public PhysicalObject realizedObject;

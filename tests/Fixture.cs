@@ -43,6 +43,28 @@ public static class Play
         return room.realizedRoom;
     }
 
+    /// <summary>A game whose first player comes into the oracle's chamber (SS_AI or DM_AI), the camera there.</summary>
+    public static (RainWorldGame game, SSOracleBehavior oracle, Player player) Visit(SlugcatStats.Name who, string chamber, Action<SaveState> save = null)
+    {
+        var game = Story(who);
+        save?.Invoke(game.GetStorySession.saveState);
+        var room = Load(game, chamber);
+        var oracle = new Oracle(new AbstractPhysicalObject(game.world, AbstractPhysicalObject.AbstractObjectType.Oracle, null, new WorldCoordinate(room.abstractRoom.index, 30, 10, -1), new EntityID(-1, 99)), room);
+        room.AddObject(oracle);
+        game.Players[0].pos.room = room.abstractRoom.index;
+        var player = Player(game);
+        game.cameras[0].MoveCamera(room);
+        return (game, oracle.oracleBehavior, player);
+    }
+
+    /// <summary>Runs updates until the condition holds (at most 5000); how many it took.</summary>
+    public static int Until(this RainWorldGame game, Func<bool> done)
+    {
+        int updates = 0;
+        while (!done() && updates++ < 5000) game.Update();
+        return updates;
+    }
+
     /// <summary>An object or creature of the room where the player stands.</summary>
     public static T Add<T>(Player player, Func<AbstractCreature, World, T> make) where T : PhysicalObject
     {
