@@ -10,9 +10,6 @@ namespace BepInEx
         public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute { public string DependencyGUID; public BepInDependency(string DependencyGUID) { this.DependencyGUID = DependencyGUID; } }
-
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
         protected BaseUnityPlugin() { Logger = new Logging.ManualLogSource(GetType().Name); }
@@ -26,7 +23,6 @@ namespace BepInEx.Logging
     {
         public string SourceName;
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        public void LogInfo(object data) => Console.WriteLine($"[Info   :{SourceName}] {data}");
         public void LogError(object data) => Console.Error.WriteLine($"[Error  :{SourceName}] {data}");
     }
 }

@@ -75,7 +75,7 @@ public class FAtlasManager
 
 public class FNode
 {
-    public float x, y, rotation, scaleX = 1f, scaleY = 1f, alpha = 1f;
+    public float x, y, rotation, scaleX = 1f, scaleY = 1f;
     public bool isVisible = true;
     public FContainer container;
     public void RemoveFromContainer() => container?.RemoveChild(this);
@@ -88,8 +88,6 @@ public class FContainer : FNode
 {
     readonly List<FNode> _childNodes = new();
     public int GetChildIndex(FNode node) => _childNodes.IndexOf(node);
-    public FNode GetChildAt(int index) => _childNodes[index];
-    public int GetChildCount() => _childNodes.Count;
     public void AddChild(FNode node) => AddChildAtIndex(node, () => _childNodes.Count);
     public void RemoveChild(FNode node) { if (_childNodes.Remove(node)) node.container = null; }
     /// <summary>Takes the node out of its old place first, then reads the index.</summary>
@@ -120,5 +118,4 @@ public class TriangleMesh : FSprite
         int count = triangles.Max(t => Math.Max(t.a, Math.Max(t.b, t.c))) + 1;
         vertices = new Vector2[count]; UVvertices = new Vector2[count];
     }
-    public void MoveVertice(int ind, Vector2 pos) => vertices[ind] = pos;
 }

@@ -11,7 +11,6 @@ public class ExtEnum<T> where T : ExtEnum<T>
     public static readonly List<string> values = new();
     public readonly string value;
     public ExtEnum(string value, bool register = false) { this.value = value; if (register && !values.Contains(value)) values.Add(value); }
-    public int Index => values.IndexOf(value);
     public override bool Equals(object obj) => obj is ExtEnum<T> e && e.GetType() == GetType() && e.value == value;
     public override int GetHashCode() => value.GetHashCode();
     public override string ToString() => value;
@@ -30,7 +29,7 @@ public class SlugcatStats
     public class Name : ExtEnum<Name>
     {
         public Name(string value, bool register = false) : base(value, register) { }
-        public static readonly Name White = new("White", true), Yellow = new("Yellow", true), Red = new("Red", true);
+        public static readonly Name White = new("White", true);
     }
     public Name name;
     public SlugcatStats(Name slugcat) { name = slugcat; }
@@ -81,7 +80,7 @@ public class RainWorld : MonoBehaviour
     public PlayerProgression progression;
     public ProcessManager processManager;
     public bool ExpeditionMode;
-    public RainWorld() { Custom.rainWorld = this; progression = new PlayerProgression(this); processManager = new ProcessManager(this); }
+    public RainWorld() { Custom.rainWorld = this; progression = new PlayerProgression(); processManager = new ProcessManager(this); }
     /// <summary>The mods' init: SlugBase reads its characters, then the hooks added here run.</summary>
     public void OnModsInit() => On.RainWorld._OnModsInit.Chain(self => SlugBase.SlugBaseCharacter.LoadAll())(this);
 }
@@ -90,17 +89,15 @@ public class ProcessManager { public RainWorld rainWorld; public ProcessManager(
 
 public class PlayerProgression
 {
-    public RainWorld rainWorld;
     public SlugcatStats.Name PlayingAsSlugcat = SlugcatStats.Name.White;
     /// <summary>How often the death-persistent data was written (the game writes it to disk).</summary>
     public int deathPersistentSaves;
-    public PlayerProgression(RainWorld rainWorld) { this.rainWorld = rainWorld; }
     public void SaveDeathPersistentDataOfCurrentState(bool saveAsIfPlayerDied, bool saveAsIfPlayerQuit) => deathPersistentSaves++;
 }
 
 public class DeathPersistentSaveData
 {
-    public int karma, karmaCap = 4;
+    public int karmaCap = 4;
     public bool theMark;
     public Dictionary<GhostWorldPresence.GhostID, int> ghostsTalkedTo = new();
 }

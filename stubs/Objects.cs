@@ -149,7 +149,7 @@ public class Creature : PhysicalObject
     public class DamageType : ExtEnum<DamageType>
     {
         public DamageType(string value, bool register = false) : base(value, register) { }
-        public static readonly DamageType Blunt = new("Blunt", true), Stab = new("Stab", true);
+        public static readonly DamageType Blunt = new("Blunt", true);
     }
     public class Grasp { public Creature grabber; public PhysicalObject grabbed; public Grasp(Creature grabber, PhysicalObject grabbed) { this.grabber = grabber; this.grabbed = grabbed; } }
     public float Hypothermia, HypothermiaExposure;
@@ -171,7 +171,7 @@ namespace MoreSlugcats { public class Yeek : Creature { public Yeek(AbstractCrea
 
 public class Player : Creature
 {
-    public struct InputPackage { public int x, y; public bool jmp, thrw, pckp; }
+    public struct InputPackage { public int x; public bool pckp; }
     public InputPackage[] input = new InputPackage[10];
     public SlugcatStats slugcatStats;
     public int swallowAndRegurgitateCounter, flipDirection = 1;
@@ -230,7 +230,7 @@ public class Weapon : PhysicalObject
     public class Mode : ExtEnum<Mode>
     {
         public Mode(string value, bool register = false) : base(value, register) { }
-        public static readonly Mode Free = new("Free", true), Thrown = new("Thrown", true), Carried = new("Carried", true);
+        public static readonly Mode Free = new("Free", true), Thrown = new("Thrown", true);
     }
     public Mode mode = Mode.Free;
     public Creature thrownBy;

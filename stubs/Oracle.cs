@@ -35,7 +35,7 @@ public class Oracle : PhysicalObject
     public class OracleID : ExtEnum<OracleID>
     {
         public OracleID(string value, bool register = false) : base(value, register) { }
-        public static readonly OracleID SS = new("SS", true), SL = new("SL", true);
+        public static readonly OracleID SS = new("SS", true);
     }
     public OracleID ID;
     public SSOracleBehavior oracleBehavior;

@@ -15,7 +15,6 @@ public struct Vector2
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-    public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
     public static Vector2 operator *(float d, Vector2 a) => new(a.x * d, a.y * d);
     public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
@@ -64,9 +63,7 @@ public static class Time { public static float time; }
 public static class StackTraceUtility { public static string ExtractStackTrace() => Environment.StackTrace; }
 
 public class Object { }
-public class Component : Object { }
-public class Behaviour : Component { }
-public class MonoBehaviour : Behaviour { }
+public class MonoBehaviour : Object { }
 
 public enum TextureFormat { ARGB32 = 5, RGBA32 = 4 }
 
