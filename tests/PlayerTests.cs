@@ -16,9 +16,7 @@ public class PlayerTests
     static int HoldPickUp(Player player)
     {
         player.input[0].pckp = true;
-        int updates = 0;
-        while (player.objectInStomach != null && updates < 200) { player.room.game.Update(); updates++; }
-        return updates;
+        return player.room.game.Until(() => player.objectInStomach == null);
     }
 
     [Fact]
