@@ -10,12 +10,13 @@ internal static class Extras
             orig(self);
             try {
                 if (!_initialized) {
-                    // The flag is set before loading, so a loader that throws is never retried on
-                    // later init calls.
-                    _initialized = true;
+                    // The flag is set once loading succeeds, so a loader that throws is reported
+                    // and tried again on a later init call.
                     loadResources(self);
+                    _initialized = true;
                 }
-            } catch (Exception) {
+            } catch (Exception e) {
+                Frosted.Plugin.FLogger.LogError(e);
             }
         });
     }

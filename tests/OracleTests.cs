@@ -50,6 +50,10 @@ public class OracleTests
         Assert.Equal(MoreSlugcatsEnums.SSOracleBehaviorAction.Pebbles_SlumberParty, b.action);
 
         Assert.Equal(MoreSlugcatsEnums.SSOracleBehaviorAction.Pebbles_SlumberParty, Play.Visit(Enums.Bestowed, "SS_AI", s => s.miscWorldSaveData.SSaiConversationsHad = 1).oracle.action);
+        // A death after the meeting keeps its death-persistent data but not the world state: the meeting plays again, the karma cap stays.
+        var (again, replay, _) = Play.Visit(Enums.Bestowed, "SS_AI", s => { s.deathPersistentSaveData.karmaCap = 6; s.deathPersistentSaveData.ghostsTalkedTo[Enums.PebblesDummyGhost] = 2; });
+        again.Until(() => replay.inActionCounter == 100);
+        Assert.Equal((6, Enums.SSOracle.Bestowed_SSConvoFirstMeet), (again.GetStorySession.saveState.deathPersistentSaveData.karmaCap, replay.conversation?.id));
         var other = Play.Visit(SlugcatStats.Name.White, "SS_AI").oracle;
         Assert.Equal(SSOracleBehavior.Action.General_Idle, other.action);
         other.NewAction(SSOracleBehavior.Action.ThrowOut_KillOnSight);
@@ -98,7 +102,7 @@ public class OracleTests
             return (b, count);
         }
         var (second, count) = Visit(null);
-        Assert.Equal((Enums.DMOracle.Bestowed_DMConvoSecondMeet, 1), (second.conversation.id, count));
+        Assert.Equal((Enums.DMOracle.Bestowed_DMConvoSecondMeet, 0), (second.conversation.id, count));
         var (welcome, afterWelcome) = Visit(0);
         Assert.Equal(("Welcome back friendly creature.", 4, 1), (welcome.dialogBox.shownMessages[0], welcome.dialogBox.messages.Count, afterWelcome));
         var (greeting, afterGreeting) = Visit(2);

@@ -882,13 +882,16 @@ public static class Hooks {
                 owner.LockShortcuts();
 
                 // At update 100 of the general action, unless this conversation is already
-                // running, several things happen. The karma cap rises one step, the
+                // running, several things happen. The karma cap rises one step (once: a meeting
+                // played again after a death finds the ghost already saved), the
                 // death-persistent data is saved, the karma meter flashes, sparks burst around
                 // each player, and the conversation starts.
                 if (inActionCounter == 100 && (owner.conversation == null || owner.conversation.id != this.convoID)) {
                     StoryGameSession session = (StoryGameSession)oracle.room.game.session;
-                    session.saveState.IncreaseKarmaCapOneStep();
-                    session.saveState.deathPersistentSaveData.ghostsTalkedTo.Add(Enums.PebblesDummyGhost, 2);
+                    if (!session.saveState.deathPersistentSaveData.ghostsTalkedTo.ContainsKey(Enums.PebblesDummyGhost)) {
+                        session.saveState.IncreaseKarmaCapOneStep();
+                        session.saveState.deathPersistentSaveData.ghostsTalkedTo.Add(Enums.PebblesDummyGhost, 2);
+                    }
                     oracle.room.game.manager.rainWorld.progression.SaveDeathPersistentDataOfCurrentState(false, false);
                     foreach (RoomCamera camera in oracle.room.game.cameras) {
                         if (camera.hud.karmaMeter != null) {
@@ -951,7 +954,7 @@ public static class Hooks {
             // Expedition mode, one of five greetings is picked at 20 percent each. With a stored
             // count of 0, the longer welcome-back lines play. Either way the count goes up by one.
             // If the key is absent and met is set, the second meeting plays and the count starts
-            // at 1. If neither holds, the first meeting runs from Update.
+            // at 0. If neither holds, the first meeting runs from Update.
             if (slugbaseData.TryGet("MetMoonTwice", out int count) || oracle.room.game.rainWorld.ExpeditionMode) {
                 if (count > 0 || oracle.room.game.rainWorld.ExpeditionMode) {
                     float rand = UnityEngine.Random.value;
@@ -980,7 +983,7 @@ public static class Hooks {
             } else if (met) {
                 this.convoID = Enums.DMOracle.Bestowed_DMConvoSecondMeet;
                 owner.InitateConversation(this.convoID, this);
-                slugbaseData.Set("MetMoonTwice", 1);
+                slugbaseData.Set("MetMoonTwice", 0);
             }
         }
 
