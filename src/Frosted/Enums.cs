@@ -119,12 +119,12 @@ public static class Enums
         {
             // A null from the player colour falls back to the built-in hex default. The same rule
             // applies to every colour below.
-            BodyColor = (pg as PlayerGraphics).GetColor(Enums.Color.Body) ?? RWCustom.Custom.hexToColor("2F4884");
-            EyesColor = (pg as PlayerGraphics).GetColor(Enums.Color.Eyes) ?? RWCustom.Custom.hexToColor("BDD1FF");
-            StripesColor = (pg as PlayerGraphics).GetColor(Enums.Color.TailStripes) ?? RWCustom.Custom.hexToColor("6393FF");
-            GlovesColor = (pg as PlayerGraphics).GetColor(Enums.Color.Gloves) ?? RWCustom.Custom.hexToColor("FF8220");
-            ScarfColor = (pg as PlayerGraphics).GetColor(Enums.Color.Scarf) ?? RWCustom.Custom.hexToColor("FF8220");
-            ScarfStripesColor = (pg as PlayerGraphics).GetColor(Enums.Color.ScarfStripes) ?? RWCustom.Custom.hexToColor("00E9FF");
+            BodyColor = pg.GetColor(Enums.Color.Body) ?? RWCustom.Custom.hexToColor("2F4884");
+            EyesColor = pg.GetColor(Enums.Color.Eyes) ?? RWCustom.Custom.hexToColor("BDD1FF");
+            StripesColor = pg.GetColor(Enums.Color.TailStripes) ?? RWCustom.Custom.hexToColor("6393FF");
+            GlovesColor = pg.GetColor(Enums.Color.Gloves) ?? RWCustom.Custom.hexToColor("FF8220");
+            ScarfColor = pg.GetColor(Enums.Color.Scarf) ?? RWCustom.Custom.hexToColor("FF8220");
+            ScarfStripesColor = pg.GetColor(Enums.Color.ScarfStripes) ?? RWCustom.Custom.hexToColor("00E9FF");
         }
     }
 

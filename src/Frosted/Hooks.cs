@@ -191,7 +191,7 @@ public static class Hooks {
             HSLColor hslInverse = JollyCoop.JollyCustom.RGB2HSL(inverse);
             // Lightness and saturation are both scaled by lightness + 0.45. Lightness 0.5 becomes
             // 0.475, and lightness 0.2 becomes 0.13.
-            float brightScalar = (hslInverse.lightness + 0.45f);
+            float brightScalar = hslInverse.lightness + 0.45f;
             hslInverse.lightness *= brightScalar;
             hslInverse.saturation *= brightScalar;
             PlayerGraphics.jollyColors[i][1] = hslInverse.rgb;
@@ -279,7 +279,7 @@ public static class Hooks {
                 // the last vertex, when odd, is the tip at (1, 0). u uses integer halves, so with
                 // 14 vertices i = 10 and 11 both give u = 5/7, and i = 13 is the tip. The result
                 // is then mapped into the atlas element's UV rectangle.
-                float value = (float)(i / 2) / (float)(mesh.vertices.Length / 2);
+                float value = (float)(i / 2) / (mesh.vertices.Length / 2);
                 Vector2 vector;
                 if (i % 2 == 0) {
                     vector = new Vector2(value, 0f);
@@ -632,7 +632,7 @@ public static class Hooks {
             self.room.AddObject(new ExplosionSpikes(self.room, result.chunk.pos + Custom.DirVec(result.chunk.pos, result.collisionPoint) * result.chunk.rad, 5, 2f, 4f, 4.5f, 30f, new Color(1f, 1f, 1f, 0.5f)));
         }
 
-        (self as Weapon).SetRandomSpin();
+        self.SetRandomSpin();
 
         // Returning true without calling the base method replaces the normal rock damage with the
         // stun hit.
@@ -1051,9 +1051,9 @@ public static class Hooks {
                 }
 
                 if (this.holdPlayer && this.player.room == this.oracle.room) {
-                    this.player.mainBodyChunk.vel *= Custom.LerpMap((float)this.inActionCounter, 0f, 30f, 1f, 0.95f);
-                    this.player.bodyChunks[1].vel *= Custom.LerpMap((float)this.inActionCounter, 0f, 30f, 1f, 0.95f);
-                    this.player.mainBodyChunk.vel += Custom.DirVec(this.player.mainBodyChunk.pos, HoldPlayerPos) * Mathf.Lerp(0.5f, Custom.LerpMap(Vector2.Distance(this.player.mainBodyChunk.pos, HoldPlayerPos), 30f, 150f, 2.5f, 7f), this.oracle.room.gravity) * Mathf.InverseLerp(0f, 10f, (float)this.inActionCounter) * Mathf.InverseLerp(0f, 30f, Vector2.Distance(this.player.mainBodyChunk.pos, HoldPlayerPos));
+                    this.player.mainBodyChunk.vel *= Custom.LerpMap(this.inActionCounter, 0f, 30f, 1f, 0.95f);
+                    this.player.bodyChunks[1].vel *= Custom.LerpMap(this.inActionCounter, 0f, 30f, 1f, 0.95f);
+                    this.player.mainBodyChunk.vel += Custom.DirVec(this.player.mainBodyChunk.pos, HoldPlayerPos) * Mathf.Lerp(0.5f, Custom.LerpMap(Vector2.Distance(this.player.mainBodyChunk.pos, HoldPlayerPos), 30f, 150f, 2.5f, 7f), this.oracle.room.gravity) * Mathf.InverseLerp(0f, 10f, this.inActionCounter) * Mathf.InverseLerp(0f, 30f, Vector2.Distance(this.player.mainBodyChunk.pos, HoldPlayerPos));
                 } else {
                     this.owner.getToWorking = 1f;
 
@@ -1071,7 +1071,7 @@ public static class Hooks {
         private Vector2 HoldPlayerPos {
             get {
                 // Bobs 4 units above and below y = 268, with a period of 70 updates.
-                return new Vector2(668f, 268f + Mathf.Sin((float)this.inActionCounter / 70f * 3.1415927f * 2f) * 4f);
+                return new Vector2(668f, 268f + Mathf.Sin(this.inActionCounter / 70f * Mathf.PI * 2f) * 4f);
             }
         }
 
