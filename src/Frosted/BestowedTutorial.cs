@@ -15,20 +15,20 @@ public class BestowedTutorial : UpdatableAndDeletable
         public override void Update(bool eu)
         {
             base.Update(eu);
-            AbstractCreature absDummy = room.game.FirstAlivePlayer;
+            AbstractCreature absPlayer = room.game.FirstAlivePlayer;
 
             // This runs only once, and only after the first alive player is realized in this room.
             // Until then, every Update keeps checking.
             if (firstStart && room.game.Players.Count > 0
-                && absDummy != null && absDummy.realizedCreature != null
-                && absDummy.realizedCreature.room == room)
+                && absPlayer != null && absPlayer.realizedCreature != null
+                && absPlayer.realizedCreature.room == room)
             {
                 Vector2 initPos = new Vector2(525f, 2100f);
                 //first player
-                absDummy.realizedCreature.bodyChunks[0].HardSetPosition(initPos + new Vector2(0f, 0f));
+                absPlayer.realizedCreature.bodyChunks[0].HardSetPosition(initPos + new Vector2(0f, 0f));
                 // The second chunk sits 10 units above the first, so the body starts upright.
-                absDummy.realizedCreature.bodyChunks[1].HardSetPosition(initPos + new Vector2(0f, 10f));
-                (absDummy.realizedCreature as Player).standing = true;
+                absPlayer.realizedCreature.bodyChunks[1].HardSetPosition(initPos + new Vector2(0f, 10f));
+                (absPlayer.realizedCreature as Player).standing = true;
 
                 //all other players
                 var plrs = room.PlayersInRoom;

@@ -95,26 +95,26 @@ public static class Hooks {
 
         self.objectInStomach.RealizeInRoom();
 
-        Vector2 vector = self.bodyChunks[0].pos;
+        Vector2 spawnPos = self.bodyChunks[0].pos;
         Vector2 dir = Custom.DirVec(self.bodyChunks[1].pos, self.bodyChunks[0].pos);
         // When the head is above the body and the body is more vertical than horizontal, the spawn
         // point moves 5 units further along the body. The recoil direction is then reversed,
         // tilted by 0.4 toward the facing side, and normalized.
         if (Mathf.Abs(self.bodyChunks[0].pos.y - self.bodyChunks[1].pos.y) > Math.Abs(self.bodyChunks[0].pos.x - self.bodyChunks[1].pos.x) && self.bodyChunks[0].pos.y > self.bodyChunks[1].pos.y) {
-            vector += Custom.DirVec(self.bodyChunks[1].pos, self.bodyChunks[0].pos) * 5f;
+            spawnPos += Custom.DirVec(self.bodyChunks[1].pos, self.bodyChunks[0].pos) * 5f;
             dir *= -1f;
             dir.x += 0.4f * self.flipDirection;
             dir.Normalize();
         }
 
-        self.objectInStomach.realizedObject.firstChunk.HardSetPosition(vector);
+        self.objectInStomach.realizedObject.firstChunk.HardSetPosition(spawnPos);
         IntVector2 throwDir = new(self.ThrowDirection, 0);
         // The start point is ten units ahead of the first chunk along the horizontal throw
         // direction and four units up. The rock is then thrown with force 1.75 and flagged isSpit,
         // which Rock_HitSomething reads on its first hit.
-        Vector2 spitVel = self.firstChunk.pos + (throwDir.ToVector2() * 10f) + new Vector2(0f, 4f);
+        Vector2 thrownPos = self.firstChunk.pos + (throwDir.ToVector2() * 10f) + new Vector2(0f, 4f);
 
-        (self.objectInStomach.realizedObject as Rock).Thrown(self, spitVel, self.mainBodyChunk.pos - throwDir.ToVector2() * 10f, throwDir, 1.75f, self.evenUpdate);
+        (self.objectInStomach.realizedObject as Rock).Thrown(self, thrownPos, self.mainBodyChunk.pos - throwDir.ToVector2() * 10f, throwDir, 1.75f, self.evenUpdate);
 
         (self.objectInStomach.realizedObject as Rock).Frosted().isSpit = true;
 
@@ -128,7 +128,7 @@ public static class Hooks {
         }
 
         for (int i = 0; i < 3; i++) {
-            self.room.AddObject(new WaterDrip(vector + Custom.RNV() * Random.value * 1.5f, Custom.RNV() * 3f * Random.value + dir * Mathf.Lerp(2f, 6f, Random.value), false));
+            self.room.AddObject(new WaterDrip(spawnPos + Custom.RNV() * Random.value * 1.5f, Custom.RNV() * 3f * Random.value + dir * Mathf.Lerp(2f, 6f, Random.value), false));
         }
 
         self.room.PlaySound(SoundID.Slugcat_Regurgitate_Item, self.mainBodyChunk);
@@ -141,14 +141,14 @@ public static class Hooks {
         On.PlayerGraphics.ctor += PlayerGraphics_ctor;
         On.PlayerGraphics.InitiateSprites += PlayerGraphics_InitiateSprites;
         On.PlayerGraphics.AddToContainer += PlayerGraphics_AddToContainer;
-        On.PlayerGraphics.ApplyPalette += PlayerGraphics_ApplyPallete;
+        On.PlayerGraphics.ApplyPalette += PlayerGraphics_ApplyPalette;
         On.PlayerGraphics.DrawSprites += PlayerGraphics_DrawSprites;
         On.PlayerGraphics.JollyUniqueColorMenu += PlayerGraphics_JollyUniqueColorMenu;
         On.PlayerGraphics.LoadJollyColorsFromOptions += PlayerGraphics_LoadJollyColorsFromOptions;
-        On.PlayerGraphics.PopulateJollyColorArray += PlayerGraphics_PopulateJollyColorsArray;
+        On.PlayerGraphics.PopulateJollyColorArray += PlayerGraphics_PopulateJollyColorArray;
     }
 
-    private static void PlayerGraphics_PopulateJollyColorsArray(On.PlayerGraphics.orig_PopulateJollyColorArray orig, SlugcatStats.Name reference) {
+    private static void PlayerGraphics_PopulateJollyColorArray(On.PlayerGraphics.orig_PopulateJollyColorArray orig, SlugcatStats.Name reference) {
         if (reference != Enums.Bestowed || Custom.rainWorld.options.jollyColorMode != Options.JollyColorMode.AUTO) {
             orig(reference);
             return;
@@ -279,19 +279,19 @@ public static class Hooks {
                 // the last vertex, when odd, is the tip at (1, 0). u uses integer halves, so with
                 // 14 vertices i = 10 and 11 both give u = 5/7, and i = 13 is the tip. The result
                 // is then mapped into the atlas element's UV rectangle.
-                float value = (float)(i / 2) / (mesh.vertices.Length / 2);
-                Vector2 vector;
+                float u = (float)(i / 2) / (mesh.vertices.Length / 2);
+                Vector2 uv;
                 if (i % 2 == 0) {
-                    vector = new Vector2(value, 0f);
+                    uv = new Vector2(u, 0f);
                 } else if (i < mesh.vertices.Length - 1) {
-                    vector = new Vector2(value, 1f);
+                    uv = new Vector2(u, 1f);
                 } else {
-                    vector = new Vector2(1f, 0f);
+                    uv = new Vector2(1f, 0f);
                 }
 
-                vector.x = Mathf.Lerp(mesh.element.uvBottomLeft.x, mesh.element.uvTopRight.x, vector.x);
-                vector.y = Mathf.Lerp(mesh.element.uvBottomLeft.y, mesh.element.uvTopRight.y, vector.y);
-                mesh.UVvertices[i] = vector;
+                uv.x = Mathf.Lerp(mesh.element.uvBottomLeft.x, mesh.element.uvTopRight.x, uv.x);
+                uv.y = Mathf.Lerp(mesh.element.uvBottomLeft.y, mesh.element.uvTopRight.y, uv.y);
+                mesh.UVvertices[i] = uv;
             }
         }
 
@@ -357,7 +357,7 @@ public static class Hooks {
         }
     }
 
-    private static void PlayerGraphics_ApplyPallete(On.PlayerGraphics.orig_ApplyPalette orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette) {
+    private static void PlayerGraphics_ApplyPalette(On.PlayerGraphics.orig_ApplyPalette orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette) {
         orig(self, sLeaser, rCam, palette);
 
         // Skips graphics whose sprite array has not yet been grown.
@@ -397,7 +397,7 @@ public static class Hooks {
         }
 
         // Gloves are drawn at 1.35 times the size of the arm or hand they cover.
-        float num = 1.35f;
+        float gloveScale = 1.35f;
 
         string arm = (sLeaser.sprites[5] as FFacetElementNode).element.name;
         if (!string.IsNullOrWhiteSpace(arm) && arm.Contains("PlayerArm") && sLeaser.sprites.Length > bestowed.gloveSpriteA) {
@@ -406,8 +406,8 @@ public static class Hooks {
             // same with "OnTopOfTerrainHand" (18 characters) and "OnTopOfTerrainGlove".
             string elementEnding = arm[(arm.LastIndexOf("PlayerArm", StringComparison.InvariantCultureIgnoreCase) + 9)..];
             Vector2 pos = new Vector2(sLeaser.sprites[5].x, sLeaser.sprites[5].y);
-            sLeaser.sprites[bestowed.gloveSpriteA].scaleX = sLeaser.sprites[5].scaleX * num;
-            sLeaser.sprites[bestowed.gloveSpriteA].scaleY = sLeaser.sprites[5].scaleY * num;
+            sLeaser.sprites[bestowed.gloveSpriteA].scaleX = sLeaser.sprites[5].scaleX * gloveScale;
+            sLeaser.sprites[bestowed.gloveSpriteA].scaleY = sLeaser.sprites[5].scaleY * gloveScale;
             sLeaser.sprites[bestowed.gloveSpriteA].rotation = sLeaser.sprites[5].rotation;
             sLeaser.sprites[bestowed.gloveSpriteA].anchorX = sLeaser.sprites[5].anchorX;
             sLeaser.sprites[bestowed.gloveSpriteA].anchorY = sLeaser.sprites[5].anchorY;
@@ -425,8 +425,8 @@ public static class Hooks {
             string elementEnding2 = arm2[(arm2.LastIndexOf("PlayerArm", StringComparison.InvariantCultureIgnoreCase) + 9)..];
             Vector2 pos2 = new Vector2(sLeaser.sprites[6].x, sLeaser.sprites[6].y);
 
-            sLeaser.sprites[bestowed.gloveSpriteB].scaleX = sLeaser.sprites[6].scaleX * num;
-            sLeaser.sprites[bestowed.gloveSpriteB].scaleY = sLeaser.sprites[6].scaleY * num;
+            sLeaser.sprites[bestowed.gloveSpriteB].scaleX = sLeaser.sprites[6].scaleX * gloveScale;
+            sLeaser.sprites[bestowed.gloveSpriteB].scaleY = sLeaser.sprites[6].scaleY * gloveScale;
             sLeaser.sprites[bestowed.gloveSpriteB].rotation = sLeaser.sprites[6].rotation;
             sLeaser.sprites[bestowed.gloveSpriteB].anchorX = sLeaser.sprites[6].anchorX;
             sLeaser.sprites[bestowed.gloveSpriteB].anchorY = sLeaser.sprites[6].anchorY;
@@ -442,8 +442,8 @@ public static class Hooks {
             string elementEnding = terrainGlove[(terrainGlove.LastIndexOf("OnTopOfTerrainHand", StringComparison.InvariantCultureIgnoreCase) + 18)..];
             Vector2 pos = new Vector2(sLeaser.sprites[7].x, sLeaser.sprites[7].y);
 
-            sLeaser.sprites[bestowed.terrainGloveSpriteA].scaleX = sLeaser.sprites[7].scaleX * num;
-            sLeaser.sprites[bestowed.terrainGloveSpriteA].scaleY = sLeaser.sprites[7].scaleY * num;
+            sLeaser.sprites[bestowed.terrainGloveSpriteA].scaleX = sLeaser.sprites[7].scaleX * gloveScale;
+            sLeaser.sprites[bestowed.terrainGloveSpriteA].scaleY = sLeaser.sprites[7].scaleY * gloveScale;
             sLeaser.sprites[bestowed.terrainGloveSpriteA].rotation = sLeaser.sprites[7].rotation;
             sLeaser.sprites[bestowed.terrainGloveSpriteA].anchorX = sLeaser.sprites[7].anchorX;
             sLeaser.sprites[bestowed.terrainGloveSpriteA].anchorY = sLeaser.sprites[7].anchorY;
@@ -461,8 +461,8 @@ public static class Hooks {
             string elementEnding = terrainGlove2[(terrainGlove2.LastIndexOf("OnTopOfTerrainHand", StringComparison.InvariantCultureIgnoreCase) + 18)..];
             Vector2 pos = new Vector2(sLeaser.sprites[8].x, sLeaser.sprites[8].y);
 
-            sLeaser.sprites[bestowed.terrainGloveSpriteB].scaleX = sLeaser.sprites[8].scaleX * num;
-            sLeaser.sprites[bestowed.terrainGloveSpriteB].scaleY = sLeaser.sprites[8].scaleY * num;
+            sLeaser.sprites[bestowed.terrainGloveSpriteB].scaleX = sLeaser.sprites[8].scaleX * gloveScale;
+            sLeaser.sprites[bestowed.terrainGloveSpriteB].scaleY = sLeaser.sprites[8].scaleY * gloveScale;
             sLeaser.sprites[bestowed.terrainGloveSpriteB].rotation = sLeaser.sprites[8].rotation;
             sLeaser.sprites[bestowed.terrainGloveSpriteB].anchorX = sLeaser.sprites[8].anchorX;
             sLeaser.sprites[bestowed.terrainGloveSpriteB].anchorY = sLeaser.sprites[8].anchorY;

@@ -16,7 +16,7 @@ public class Plugin : BaseUnityPlugin
     public static Texture2D TailTexture;
 
     /// <summary>
-    /// One row of six colour slots per player, as many rows as PopulateJollyColorsArray makes.
+    /// One row of six colour slots per player, as many rows as PopulateJollyColorArray makes.
     /// </summary>
     public static Color?[][] jollyColors = NewJollyColors();
 
